@@ -65,7 +65,7 @@ namespace PelneVo
         {
             Set_Appserver(g_valueA,g_valueB);
             // A communication or timeout failure inside ProgramLogin returns 0, not 1, so no
-            // exception is raised here and the caller goes on to retry its own call.
+            // exception is raised here and the caller goes on to retry or report its own call.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -74,12 +74,14 @@ namespace PelneVo
 
         /// <summary>
         /// The endpoint values are kept so InicializaServer can build a new channel after the old
-        /// one fails. Each call replaces the channel, and the previous one is not closed here.
+        /// one fails. Each call replaces the channel, and the previous one is aborted here.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -126,20 +128,12 @@ namespace PelneVo
                     return AS_ApplyUpdatesReturn;
                 }
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException exc)
             {
+                // The server may have applied the Delta before the timeout, so it is not sent again:
+                // the session is renewed and the timeout is reported.
                 InicializaServer();
-                AS_ApplyUpdatesReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (AS_ApplyUpdatesReturn == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return AS_ApplyUpdatesReturn;
-                }
-
+                throw new COMException(exc.GetType().FullName + Message);
             }
             catch (System.Exception exc)
             {
@@ -581,14 +575,11 @@ namespace PelneVo
                 pDataOUT = pDataOut;
                 return result;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException exc)
             {
+                // The server may have run the statement before the timeout, so it is not run again.
                 InicializaServer();
-                Object[] objArr = (object[])pDataIN;
-                Object[] pDataOut;
-                int result = com.EjecutarSQL(objArr, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
-                return result;
+                throw new COMException(exc.GetType().FullName + "  " + Message);
             }
             catch (System.Exception exc)
             {

@@ -213,7 +213,6 @@ namespace PelneVo.Tests
         public void CallsAfterALostSessionSignInAgainAndAreAnswered()
         {
             Midas.IAppServer records = SignIn("ann");
-            IMeldaTra sql = SignIn("bob");
             RestartHost();
 
             int recsOut;
@@ -221,10 +220,28 @@ namespace PelneVo.Tests
             object ownerData = null;
             records.AS_GetRecords("Lost", -1, out recsOut, 0, "", ref parameters, ref ownerData);
             Assert.Equal("AS_GetRecords(\"Lost\", -1, 0, \"\", { 1 }, null)", ownerData);
+        }
+
+        [Fact]
+        public void UpdatesAndStatementsThatTimeOutAreNotSentAgain()
+        {
+            // Under Mono a call whose session was lost fails with a TimeoutException.
+            Midas.IAppServer updates = SignIn("ann");
+            IMeldaTra sql = SignIn("bob");
+            RestartHost();
+
+            int errorCount;
+            object ownerData = null;
+            COMException error = Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("Twice", new byte[] { 1 }, 0, out errorCount, ref ownerData));
+            Assert.EndsWith("por favor ingrese nuevamente", error.Message);
             object dataOut;
-            string error;
-            Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT" }, out dataOut, out error));
-            Assert.Equal("bob ran SELECT", error);
+            string text;
+            Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "INSERT" }, out dataOut, out text));
+            Assert.DoesNotContain("AS_ApplyUpdates", serverLog.ToString());
+            Assert.DoesNotContain("INSERT", serverLog.ToString());
+
+            Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT" }, out dataOut, out text));
+            Assert.Equal("bob ran SELECT", text);
         }
 
         [Fact]
