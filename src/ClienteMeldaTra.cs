@@ -45,8 +45,8 @@ namespace PelneVo
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// This text replaces the exception message for timeouts and for communication errors that
         /// are not retried.
@@ -63,7 +63,7 @@ namespace PelneVo
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA,g_valueB);
+            Set_Appserver(g_host,g_port);
             // A communication or timeout failure inside ProgramLogin returns 0, not 1, so no
             // exception is raised here and the caller goes on to retry or report its own call.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -73,13 +73,13 @@ namespace PelneVo
         }
 
         /// <summary>
-        /// The endpoint values are kept so InicializaServer can build a new channel after the old
-        /// one fails. Each call replaces the channel, and the previous one is aborted here.
+        /// The endpoint values, the server's host (valueA) and port (valueB), are kept so
+        /// InicializaServer can build a new channel after the old one fails. Each call replaces the channel, and the previous one is aborted here.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
