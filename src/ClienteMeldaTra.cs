@@ -51,7 +51,7 @@ namespace PelneVo
         /// This text replaces the exception message for timeouts and for communication errors that
         /// are not retried.
         /// </summary>
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public MeldaTra() { }
 
@@ -133,7 +133,7 @@ namespace PelneVo
                 // The server may have applied the Delta before the timeout, so it is not sent again:
                 // the session is renewed and the timeout is reported.
                 InicializaServer();
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -231,7 +231,7 @@ namespace PelneVo
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -256,7 +256,7 @@ namespace PelneVo
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -281,7 +281,7 @@ namespace PelneVo
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -307,7 +307,7 @@ namespace PelneVo
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -333,7 +333,7 @@ namespace PelneVo
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -409,11 +409,11 @@ namespace PelneVo
             {
                 // Communication failures are not retried here and are reported with the inactivity
                 // message.
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + InactivityMessage);
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + Message);
+                throw new COMException(exc.GetType().FullName + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -433,11 +433,11 @@ namespace PelneVo
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -457,11 +457,11 @@ namespace PelneVo
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -487,11 +487,11 @@ namespace PelneVo
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -513,11 +513,11 @@ namespace PelneVo
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -538,11 +538,11 @@ namespace PelneVo
             }
             catch (System.ServiceModel.CommunicationException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.TimeoutException exc)
             {
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception exc)
             {
@@ -579,7 +579,7 @@ namespace PelneVo
             {
                 // The server may have run the statement before the timeout, so it is not run again.
                 InicializaServer();
-                throw new COMException(exc.GetType().FullName + "  " + Message);
+                throw new COMException(exc.GetType().FullName + "  " + InactivityMessage);
             }
             catch (System.Exception exc)
             {
