@@ -158,7 +158,7 @@ namespace PelneVo
             object[] objArr;
             // The contract needs object[] for Params, so a single value is wrapped in an array of
             // length 1. For example, 5 becomes { 5 }.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 objArr = (object[])Params;
             }
@@ -504,8 +504,7 @@ namespace PelneVo
             try
             {
                 Object[] objArr = (object[])pDataIN;
-                int result= com.GenerarRMT(objArr);
-                return result;
+                return com.GenerarRMT(objArr);
             }
             catch (System.ServiceModel.FaultException exc)
             {
