@@ -351,9 +351,9 @@ namespace PelneVo
                 // The data must be an object[]. Any other type fails the cast and is raised as a
                 // COMException through the general catch.
                 Object[] objArr = (object[])p_data_in;
-                Object[] pDataOut;
-                int result= com.ProgramLogin(objArr, out pDataOut, out p_txtError);
-                p_data_out = pDataOut;
+                Object[] objArrOut;
+                int result= com.ProgramLogin(objArr, out objArrOut, out p_txtError);
+                p_data_out = objArrOut;
                 return result;
             }
             catch (System.ServiceModel.FaultException exc)
@@ -396,9 +396,9 @@ namespace PelneVo
             }
             try
             {
-                Object[] pDataOut;
-                int result= com.Generic(objArr, out pDataOut);
-                pDataOUT = pDataOut;
+                Object[] objArrOut;
+                int result= com.Generic(objArr, out objArrOut);
+                pDataOUT = objArrOut;
                 return result;
             }
             catch (System.ServiceModel.FaultException exc)
@@ -477,9 +477,9 @@ namespace PelneVo
                 // The cast is inside the try, so a non-array input is raised as a COMException
                 // carrying the InvalidCastException type name.
                 Object[] objArr = (object[])pArrPrograma;
-                Object[] pDataOut;
-                com.BuscarPathProgramaArreglo(objArr, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
-                pDataOUT = pDataOut;
+                Object[] objArrOut;
+                com.BuscarPathProgramaArreglo(objArr, pStParams, pStTipUsua, pStCodUsua, out objArrOut);
+                pDataOUT = objArrOut;
             }
             catch (System.ServiceModel.FaultException exc)
             {
@@ -554,9 +554,9 @@ namespace PelneVo
             try
             {
                 Object[] objArr = (object[])pDataIN;
-                Object[] pDataOut;
-                int result= com.EjecutarSQL(objArr, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
+                Object[] objArrOut;
+                int result= com.EjecutarSQL(objArr, out objArrOut, out pStError);
+                pDataOUT = objArrOut;
                 return result;
             }
             catch (System.ServiceModel.FaultException exc)
@@ -565,13 +565,13 @@ namespace PelneVo
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                // The input is cast again because the objArr and pDataOut declared in the try
+                // The input is cast again because the objArr and objArrOut declared in the try
                 // block are not in scope inside the catch.
                 InicializaServer();
                 Object[] objArr = (object[])pDataIN;
-                Object[] pDataOut;
-                int result = com.EjecutarSQL(objArr, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
+                Object[] objArrOut;
+                int result = com.EjecutarSQL(objArr, out objArrOut, out pStError);
+                pDataOUT = objArrOut;
                 return result;
             }
             catch (System.TimeoutException exc)
