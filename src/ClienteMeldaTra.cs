@@ -74,7 +74,8 @@ namespace PelneVo
 
         /// <summary>
         /// The endpoint values, the server's host (valueA) and port (valueB), are kept so
-        /// InicializaServer can build a new channel after the old one fails. Each call replaces the channel, and the previous one is aborted here.
+        /// InicializaServer can build a new channel after the old one fails. Each call replaces the
+        /// channel, and the previous one is aborted here.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
